@@ -509,7 +509,9 @@ public class SettingsManager : MonoBehaviour
     private void OnDetectionAction(InputAction.CallbackContext ctx)
     {
         if (!AutoDetectControlScheme) return;
-        ApplyCurrentDevicePreference(true);
+        // The device that pressed the button picks the category; CurrentInputCategory would pick
+        // keyboard/mouse whenever one is attached.
+        OnAnyActionDeviceUsed(ctx);
     }
 
     /// <summary>

@@ -37,3 +37,27 @@ public static class Play
         return condition();
     }
 }
+
+public static class Peek
+{
+    /// <summary>A serialized or private field, as the inspector would show it.</summary>
+    public static T Field<T>(object target, string name)
+    {
+        for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
+            if (field != null) return (T)field.GetValue(target);
+        }
+        throw new System.ArgumentException(name);
+    }
+
+    public static T Await<T>(System.Threading.Tasks.Task<T> task)
+    {
+        Play.Until(() => task.IsCompleted);
+        return task.Result;
+    }
+
+    public static string Selected() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name;
+
+    public static int Bubbles(string system) => Play.Find<ParticleSystem>(system).particleCount;
+}
