@@ -13,6 +13,9 @@ public static class Play
     public static Commands Start(bool mobile = false, string dataPath = null)
     {
         Engine.Reset();
+        // A new run starts with the bad-word list not yet loaded.
+        foreach (string loaded in new[] { "remoteLoaded", "remoteLoadFailed" })
+            typeof(ProfanityFilter).GetField(loaded, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         return Scenes.Start(mobile);
     }

@@ -197,6 +197,9 @@ public class AudioManagerTests
         Assert.Equal(sources, Engine.All<AudioSource>().Count());
         AudioManager.Instance.Play("Stamp");
         Assert.Equal(sources + 1, Engine.All<AudioSource>().Count());
+        Engine.Run(1.1f);
+        for (int i = 0; i < 9; i++) AudioManager.Instance.Play("Stamp");
+        Assert.Equal(sources + 1, Engine.All<AudioSource>().Count());
     }
 
     [Fact]
