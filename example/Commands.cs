@@ -126,6 +126,7 @@ public class Commands
     {
         Console.WriteLine($"scene: {Engine.ActiveScene.name}   time scale: {Time.timeScale}");
         Console.WriteLine("panels: " + string.Join(", ", Engine.All<Transform>().Select(t => t.name).Where(n => n.EndsWith("Panel"))));
+        Console.WriteLine("controls: " + string.Join(", ", Engine.All<Graphic>().Select(g => g.name)));
         foreach (TMP_Text text in Engine.All<TMP_Text>())
             Console.WriteLine($"  {text.name}: {text.text}");
         Console.WriteLine("selected: " + (EventSystem.current?.currentSelectedGameObject?.name ?? "none"));

@@ -15,7 +15,7 @@ public class ProfanityFilterTests
         typeof(ProfanityFilter).GetField("remoteLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "list.txt");
         if (text != null) File.WriteAllText(file, text);
-        return ProfanityFilter.LoadRemoteAsync(file).Result;
+        return Peek.Await(ProfanityFilter.LoadRemoteAsync(file));
     }
 
     [Fact]
@@ -67,7 +67,7 @@ public class ProfanityFilterTests
         Assert.StartsWith("Parse error:", ProfanityFilter.LastRemoteError);
 
         Assert.True(LoadFresh("# fine"));
-        Assert.False(ProfanityFilter.LoadRemoteAsync(" ").Result);
+        Assert.False(Peek.Await(ProfanityFilter.LoadRemoteAsync(" ")));
         Assert.Equal("URL empty.", ProfanityFilter.LastRemoteError);
         Assert.False(ProfanityFilter.RemoteListLoaded);
     }
