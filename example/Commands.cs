@@ -39,30 +39,36 @@ public class Commands
                 Use(words[1]);
                 return true;
             case ("click", _) when words.Length > 1:
-                Input(() => Find<Button>(rest)?.onClick.Invoke(), Find<Button>(rest) != null, rest);
+                Button button = Find<Button>(rest);
+                Input(button, rest, () => button.onClick.Invoke());
                 return true;
             case ("slide", _) when words.Length > 2:
-                Input(() => Find<Slider>(allButLast).value = Number(words[^1]), Find<Slider>(allButLast) != null, allButLast);
+                Slider slider = Find<Slider>(allButLast);
+                Input(slider, allButLast, () => slider.value = Number(words[^1]));
                 return true;
             case ("toggle", _) when words.Length > 2 && (words[^1] == "on" || words[^1] == "off"):
-                Input(() => Find<Toggle>(allButLast).isOn = words[^1] == "on", Find<Toggle>(allButLast) != null, allButLast);
+                Toggle toggle = Find<Toggle>(allButLast);
+                Input(toggle, allButLast, () => toggle.isOn = words[^1] == "on");
                 return true;
             case ("drive", 3):
                 var value = new Vector2(Number(words[1]), Number(words[2]));
                 bool letGo = value.x == 0f && value.y == 0f;
-                Input(() =>
+                InputAction drive = PlayerAction("Drive");
+                Input(drive, "Drive", () =>
                 {
-                    if (letGo) Fire("Drive", InputActionPhase.Canceled, value);
-                    else if (!driving) Fire("Drive", InputActionPhase.Started, value);
-                    if (!letGo) Fire("Drive", InputActionPhase.Performed, value);
+                    if (letGo) drive.Trigger(InputActionPhase.Canceled, value, Device);
+                    else if (!driving) drive.Trigger(InputActionPhase.Started, value, Device);
+                    if (!letGo) drive.Trigger(InputActionPhase.Performed, value, Device);
                     driving = !letGo;
-                }, PlayerAction("Drive") != null, "Drive");
+                });
                 return true;
             case ("brake", 2) when words[1] == "on" || words[1] == "off":
-                Input(() => Fire("Handbrake", words[1] == "on" ? InputActionPhase.Performed : InputActionPhase.Canceled, null), PlayerAction("Handbrake") != null, "Handbrake");
+                InputAction brake = PlayerAction("Handbrake");
+                Input(brake, "Handbrake", () => brake.Trigger(words[1] == "on" ? InputActionPhase.Performed : InputActionPhase.Canceled, null, Device));
                 return true;
             case ("pause", 1):
-                Input(() => Fire("Pause", InputActionPhase.Performed, null), PlayerAction("Pause") != null, "Pause");
+                InputAction pause = PlayerAction("Pause");
+                Input(pause, "Pause", () => pause.Trigger(InputActionPhase.Performed, null, Device));
                 return true;
             case ("press", 3):
                 Pointer(true, new Vector2(Number(words[1]), Number(words[2])));
@@ -81,12 +87,10 @@ public class Commands
 
     static InputAction PlayerAction(string name) => UnityEngine.Object.FindAnyObjectByType<PlayerInput>()?.actions.Find(a => a.name == name);
 
-    void Fire(string action, InputActionPhase phase, object value) => PlayerAction(action).Trigger(phase, value, Device);
-
     /// <summary>A button of the device in use is pressed (the main menu's any-button action sees it), then the input lands.</summary>
-    void Input(Action act, bool found, string name)
+    void Input(object target, string name, Action act)
     {
-        if (!found)
+        if (target == null)
         {
             Console.WriteLine($"Nothing named {name} here");
             return;
