@@ -190,18 +190,21 @@ public static class ProfanityFilter
     {
         if (string.IsNullOrWhiteSpace(word)) return;
         word = word.ToLowerInvariant();
-        // Raw and normalized sets are updated together; a word already present in raw form is not
-        // normalized again.
-        if (BannedWordsRaw.Add(word))
-            NormalizedBannedWords.Add(Normalize(word));
+        // Raw and normalized sets are updated together; a word that normalizes to nothing (only
+        // symbols) is left out of both, as it would match any name made only of separators.
+        string normalized = Normalize(word);
+        if (normalized.Length > 0 && BannedWordsRaw.Add(word))
+            NormalizedBannedWords.Add(normalized);
     }
 
     public static void AddBannedSubstring(string sub)
     {
         if (string.IsNullOrWhiteSpace(sub)) return;
         sub = sub.ToLowerInvariant();
-        if (BannedSubstringsRaw.Add(sub))
-            NormalizedBannedSubstrings.Add(Normalize(sub));
+        // An empty substring would be inside every name.
+        string normalized = Normalize(sub);
+        if (normalized.Length > 0 && BannedSubstringsRaw.Add(sub))
+            NormalizedBannedSubstrings.Add(normalized);
     }
     
     /// <summary>

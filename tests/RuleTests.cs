@@ -54,6 +54,10 @@ public class ProfanityFilterTests
         Assert.True(ProfanityFilter.IsProfane("xglorpx", out _) && ProfanityFilter.IsProfane("Blarg", out _));
         Assert.False(ProfanityFilter.IsProfane("flibber", out _));
         Assert.True(ProfanityFilter.RemoteListLoaded);
+
+        // Entries of symbols or non-Latin letters alone normalize to nothing and block no name.
+        Assert.True(LoadFresh("substr: \u0436\u0436\n***"));
+        Assert.False(ProfanityFilter.IsProfane("Captain Cod", out _) || ProfanityFilter.IsProfane("-_-", out _));
     }
 
     [Fact]
