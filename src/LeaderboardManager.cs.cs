@@ -40,6 +40,7 @@ public partial class LeaderboardManager : MonoBehaviour
     private LeaderboardScoresPage cachedScores;
 
     private bool initializing;
+    private TaskCompletionSource<bool> initDone;
 
     // Basic validation limits
     public const int MinNameLength = 3;
@@ -96,10 +97,10 @@ public partial class LeaderboardManager : MonoBehaviour
     /// </summary>
     private async Task InitializeUgs()
     {
-        // A call made while another init is running returns at once without waiting, so it may
-        // find the player not yet signed in.
-        if (initializing) return;
+        // A call made while another init is running waits for that one to finish.
+        if (initializing) { await initDone.Task; return; }
         initializing = true;
+        initDone = new TaskCompletionSource<bool>();
         try
         {
             // Initialize Unity Services if not already initialized
@@ -121,6 +122,7 @@ public partial class LeaderboardManager : MonoBehaviour
         finally
         {
             initializing = false;
+            initDone.SetResult(true);
         }
     }
 

@@ -273,10 +273,13 @@ public class JobTests
     public void LeaderboardScreenShowsLoadingRowsAndTheEmptyBoard()
     {
         string data = Directory.CreateTempSubdirectory().FullName;
+        string board = Path.Combine(data, "leaderboards.json");
+        File.WriteAllText(board, "{");
         Commands game = Play.Start(dataPath: data);
-        game.Do("click Leaderboard");
+        game.Do("click Leaderboard", "wait 0.1");
         Assert.Equal("Could not load scores.", Play.Text("Entry"));
 
+        File.Delete(board);
         game.Do("click Back", "wait 0.1");
         Play.Find<Button>("Leaderboard").onClick.Invoke();
         Assert.Equal("Loading Scores...", Play.Text("Entry"));

@@ -106,12 +106,12 @@ public class LeaderboardManagerTests
     }
 
     [Fact]
-    public void BeforeSignInNothingIsSentOrListed()
+    public void CallsDuringSignInWaitForIt()
     {
         Play.Start();
         LeaderboardManager board = LeaderboardManager.instance;
-        Assert.Equal("Not signed in.", Peek.Await(board.SetPlayerNameAsync("Cod")).Message);
-        Assert.Null(Peek.Await(board.GetScores()));
+        Assert.True(Peek.Await(board.SetPlayerNameAsync("Cod")).Success);
+        Assert.NotNull(Peek.Await(board.GetScores()));
     }
 
     [Fact]
