@@ -374,6 +374,8 @@ public class SettingsManager : MonoBehaviour
                     playerInput.onControlsChanged -= HandleControlsChanged;
                     subscribedToPlayerInput = false;
                 }
+                // A destroyed PlayerInput compares null above; the new one still needs subscribing.
+                subscribedToPlayerInput = false;
                 UnregisterActionDeviceCallbacks();
                 playerInput = pi;
             }
@@ -523,8 +525,9 @@ public class SettingsManager : MonoBehaviour
         if (string.IsNullOrEmpty(scheme)) return false;
         string s = scheme.ToLowerInvariant();
         // Any name containing "pad" matches, for example "Touchpad" or "Keypad", so callers must
-        // test touch or keyboard first where that matters.
-        return s.Contains("gamepad") || s.Contains("controller") || s.Contains("pad");
+        // test touch or keyboard first where that matters. Joystick counts as Gamepad, as in
+        // MapDeviceToCategory.
+        return s.Contains("gamepad") || s.Contains("controller") || s.Contains("pad") || s.Contains("joystick");
     }
 
     private static bool IsKeyboardMouseScheme(string scheme)
