@@ -85,7 +85,6 @@ public class BubbleTransitionManager : MonoBehaviour
         if (!transitionBubbles.isPlaying)
         {
             transitionBubbles.Play();
-            AudioManager.Instance.Play("BubbleTransition");
             Debug.Log("Playing bubble transition SFX.");
         }
 
