@@ -66,6 +66,8 @@ public class ClickBubbleBurst : MonoBehaviour
             clickAction.action.canceled -= OnClickCanceled;
             clickAction.action.Disable();
         }
+        // A release while disabled is never heard, so the hold ends here.
+        isClickHeld = false;
     }
     
     // Input Handlers
