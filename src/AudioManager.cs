@@ -300,11 +300,10 @@ public class AudioManager : MonoBehaviour
 
     public void StopMusic()
     {
-        if (musicSource.isPlaying)
+        // Paused music counts too, so a later ResumeMusic cannot restart it.
+        if (musicSource.isPlaying || currentMusicEntry != null)
         {
             musicSource.Stop();
-            // Entry is cleared only if music was audible; stopping while paused leaves
-            // currentMusicEntry set.
             currentMusicEntry = null;
         }
     }
@@ -331,9 +330,9 @@ public class AudioManager : MonoBehaviour
 
     public void UpdateVolumes()
     {
-        // With no tracked music the source gets settings volume only, and Play sets the full
-        // product again when music next starts.
-        if (musicSource != null && musicSource.isPlaying && currentMusicEntry != null)
+        // Tracked music, paused or playing, keeps its entry volume; with none the source gets
+        // settings volume only, and Play sets the full product again when music next starts.
+        if (musicSource != null && currentMusicEntry != null)
         {
             musicSource.volume = SettingsManager.Instance.MasterVolume *
                                  SettingsManager.Instance.MusicVolume *
