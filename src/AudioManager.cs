@@ -264,10 +264,9 @@ public class AudioManager : MonoBehaviour
                     var src = GetFreeSfxSource();
                     src.loop = false;
                     src.pitch = finalPitch;
-                    float volume = SettingsManager.Instance.MasterVolume *
-                                   SettingsManager.Instance.SFXVolume *
-                                   finalVolume;
-                    src.volume = volume;
+                    src.volume = SettingsManager.Instance.MasterVolume *
+                                 SettingsManager.Instance.SFXVolume *
+                                 finalVolume;
                     // PlayOneShot scales by src.volume set just above; the source stays busy until
                     // the clip ends, which is what GetFreeSfxSource checks.
                     src.PlayOneShot(entry.Clip);

@@ -111,8 +111,7 @@ public class Bus : MonoBehaviour
     private void HandleSettingsControlModeChanged(bool useTankControls)
     {
         // Update local flag based on settings
-        bool newMobileDirectionalMode = !useTankControls;
-        isMobileDirectionalMode = newMobileDirectionalMode;
+        isMobileDirectionalMode = !useTankControls;
     }
 
     // Helpers to interpret PlayerInput control schemes (case-insensitive, simple contains checks)
@@ -372,7 +371,7 @@ public class Bus : MonoBehaviour
             _cam = Camera.main;
         if (_cam == null) return;
 
-        Vector3 pos = (Vector3)rb.position;
+        Vector3 pos = rb.position;
 
         if (_cam.orthographic)
         {

@@ -182,8 +182,7 @@ public static class ProfanityFilter
         }
         // Anything outside a-z0-9 is dropped, including accented and non-Latin letters, so an
         // input made only of those normalizes to an empty string.
-        string stripped = StripCharsRegex.Replace(sb.ToString(), "");
-        return stripped;
+        return StripCharsRegex.Replace(sb.ToString(), "");
     }
 
     public static void AddBannedWord(string word)
