@@ -4,7 +4,6 @@ using UnityEngine;
 [System.Serializable]
 public class AudioEntry
 {
-    [SerializeField]
     public enum AudioType
     {
         Music,
