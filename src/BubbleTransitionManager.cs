@@ -136,8 +136,8 @@ public class BubbleTransitionManager : MonoBehaviour
 
             count = transitionBubbles.GetParticles(particles);
 
-            float remainingFrac = Mathf.Clamp01(elapsed / clearDuration);
-            int desiredRemaining = Mathf.RoundToInt(initialCount * (1f - remainingFrac));
+            float elapsedFrac = Mathf.Clamp01(elapsed / clearDuration);
+            int desiredRemaining = Mathf.RoundToInt(initialCount * (1f - elapsedFrac));
 
             if (randomness > 0f && desiredRemaining > 0)
             {

@@ -24,8 +24,8 @@ public class TimerUIManager: MonoBehaviour
 
             int display = hour % 12;
             if (display == 0) display = 12;
-            string peroid = hour < 12 ? "AM" : "PM";
-            timerText.text = $"Day {GameController.instance.dayCounter} - {display:00}:{minutes:00} {peroid}";
+            string period = hour < 12 ? "AM" : "PM";
+            timerText.text = $"Day {GameController.instance.dayCounter} - {display:00}:{minutes:00} {period}";
         }
     }
 }
