@@ -102,7 +102,7 @@ public class LeaderboardUI : MonoBehaviour
         }
 
         // Matched by player ID because display names can repeat across players.
-        var curPlayerId = AuthenticationService.Instance.PlayerId; // <-- compare by ID
+        var curPlayerId = AuthenticationService.Instance.PlayerId;
 
         foreach (var entry in scores.Results)
         {

@@ -46,7 +46,7 @@ public class SettingsManager : MonoBehaviour
     [SerializeField] private bool enableDetectionActionWhenNoPlayerInput = true;
 
     // Category preference flags (Keyboard/Mouse default true, others false)
-    private bool tankPrefKeyboardMouse = true; // default per requirement
+    private bool tankPrefKeyboardMouse = true;
     private bool tankPrefGamepad = false;
     private bool tankPrefTouch = false;
 
@@ -172,7 +172,7 @@ public class SettingsManager : MonoBehaviour
         SaveSettings();
     }
 
-    // --- Controls (extended) ---
+    // --- Controls ---
     public enum InputCategory { KeyboardMouse, Gamepad, Touch, Unknown }
 
     /// <summary>
@@ -568,7 +568,7 @@ public class SettingsManager : MonoBehaviour
         Fullscreen = PlayerPrefs.GetInt(FullscreenKey, 1) == 1;
         ShowFPSCounter = PlayerPrefs.GetInt(ShowFPSCounterKey, 0) == 1;
 
-        tankPrefKeyboardMouse = PlayerPrefs.GetInt(TankPrefKBMKey, 1) == 1; // default true per req
+        tankPrefKeyboardMouse = PlayerPrefs.GetInt(TankPrefKBMKey, 1) == 1;
         tankPrefGamepad = PlayerPrefs.GetInt(TankPrefGamepadKey, 0) == 1;
         tankPrefTouch = PlayerPrefs.GetInt(TankPrefTouchKey, 0) == 1;
 

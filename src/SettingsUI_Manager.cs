@@ -185,7 +185,7 @@ public partial class SettingsUI_Manager : MonoBehaviour
         // ---------------------------------------------------------
         // CONTROL SCHEME TOGGLE (uses per-device tank preference)
         // ---------------------------------------------------------
-        // Add new listener that writes to per-device tank map
+        // Listener that writes to the per-device tank map
         UseTankControls.onValueChanged.AddListener(OnUseTankControlsToggled);
 
         // Update device label if present
@@ -210,7 +210,7 @@ public partial class SettingsUI_Manager : MonoBehaviour
 
     // ---------------------------------------------------------
     // Keep UI in sync if controls change elsewhere
-    //  - ControlModeChanged event fires when ApplyControlModeForCurrentDevice runs
+    //  - ControlModeChanged event fires when SetUseTankControls changes the mode
     //  - ControlInputCategoryChanged fires when device changes
     // ---------------------------------------------------------
     private void HandleControlModeChanged(bool useTank)
