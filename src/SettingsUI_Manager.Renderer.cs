@@ -2,17 +2,19 @@ using UnityEngine.Rendering.Universal;
 
 public partial class SettingsUI_Manager
 {
-    private void SwitchURPRenderer(bool usePostProcessing)
-    {
-        if (urpAsset == null) return;
-
-        // The same non-public field that ValidateRendererVsVolume reads.
-        var field = typeof(UniversalRenderPipelineAsset).GetField(
+    // Looked up once for SwitchURPRenderer and ValidateRendererVsVolume; null if the asset has no
+    // such field.
+    private static readonly System.Reflection.FieldInfo DefaultRendererIndexField =
+        typeof(UniversalRenderPipelineAsset).GetField(
             "m_DefaultRendererIndex",
             System.Reflection.BindingFlags.NonPublic |
             System.Reflection.BindingFlags.Instance
         );
 
-        field?.SetValue(urpAsset, usePostProcessing ? postProcessingRendererIndex : noPostProcessingRendererIndex);
+    private void SwitchURPRenderer(bool usePostProcessing)
+    {
+        if (urpAsset == null) return;
+
+        DefaultRendererIndexField?.SetValue(urpAsset, usePostProcessing ? postProcessingRendererIndex : noPostProcessingRendererIndex);
     }
 }

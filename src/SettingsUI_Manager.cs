@@ -297,11 +297,7 @@ public partial class SettingsUI_Manager : MonoBehaviour
         // m_DefaultRendererIndex is a non-public field of the URP asset, so it is read by
         // reflection. If no field has that name, GetField returns null and the check below is
         // skipped without a warning.
-        var field = typeof(UniversalRenderPipelineAsset).GetField(
-            "m_DefaultRendererIndex",
-            System.Reflection.BindingFlags.NonPublic |
-            System.Reflection.BindingFlags.Instance
-        );
+        var field = DefaultRendererIndexField;
 
         if (field == null) return;
 
