@@ -372,9 +372,9 @@ public class SettingsManager : MonoBehaviour
                 if (playerInput != null && subscribedToPlayerInput)
                 {
                     playerInput.onControlsChanged -= HandleControlsChanged;
-                    subscribedToPlayerInput = false;
                 }
-                // A destroyed PlayerInput compares null above; the new one still needs subscribing.
+                // Cleared whether or not the old one was unsubscribed: a destroyed PlayerInput
+                // compares null above, and the new one still needs subscribing.
                 subscribedToPlayerInput = false;
                 UnregisterActionDeviceCallbacks();
                 playerInput = pi;
