@@ -13,11 +13,16 @@ public static class Play
     public static Commands Start(bool mobile = false, string dataPath = null)
     {
         Engine.Reset();
-        // A new run starts with the bad-word list not yet loaded.
-        foreach (string loaded in new[] { "remoteLoaded", "remoteLoadFailed" })
-            typeof(ProfanityFilter).GetField(loaded, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        UnloadBadWords();
         Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory().FullName;
         return Scenes.Start(mobile);
+    }
+
+    /// <summary>The bad-word list counts as not yet loaded (the filter loads once per run).</summary>
+    public static void UnloadBadWords()
+    {
+        foreach (string loaded in new[] { "remoteLoaded", "remoteLoadFailed" })
+            typeof(ProfanityFilter).GetField(loaded, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     public static void Do(this Commands commands, params string[] lines)
@@ -44,15 +49,7 @@ public static class Play
 public static class Peek
 {
     /// <summary>A serialized or private field, as the inspector would show it.</summary>
-    public static T Field<T>(object target, string name)
-    {
-        for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
-            if (field != null) return (T)field.GetValue(target);
-        }
-        throw new System.ArgumentException(name);
-    }
+    public static T Field<T>(object target, string name) => (T)Scenes.FieldOf(target, name).GetValue(target);
 
     public static T Await<T>(System.Threading.Tasks.Task<T> task)
     {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Unity.Services.Authentication;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -12,7 +11,7 @@ public class ProfanityFilterTests
     /// <summary>Loads a list as if none had been loaded yet (the filter loads once per run).</summary>
     static bool LoadFresh(string text)
     {
-        typeof(ProfanityFilter).GetField("remoteLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Play.UnloadBadWords();
         string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "list.txt");
         if (text != null) File.WriteAllText(file, text);
         return Peek.Await(ProfanityFilter.LoadRemoteAsync(file));
